@@ -2,7 +2,7 @@ using System;
 using System.Data.Common;
 using System.Data.Entity;
 using System.Data.Entity.Infrastructure;
-using System.Data.Objects;
+using System.Data.Entity.Core.Objects;
 using System.Linq;
 using Dalvemex.Data.Models;
 using Dalvemex.Security;
@@ -31,7 +31,7 @@ namespace Dalvemex.Data.EntityFramework.Extensions {
             // Filtering for Added entries and copying the result keeps the loop stable while the
             // audit properties are set. Added entries are handled before Modified ones, so each
             // record is stamped once.
-            foreach (var entity in ChangeTracker.Entries().Where(e => e.State == System.Data.EntityState.Added).ToList()) {
+            foreach (var entity in ChangeTracker.Entries().Where(e => e.State == System.Data.Entity.EntityState.Added).ToList()) {
                 var guidKey = entity.Entity as IGuidKey;
                 if (guidKey != null)
                     if (guidKey.Id == Guid.Empty)
@@ -57,7 +57,7 @@ namespace Dalvemex.Data.EntityFramework.Extensions {
             }
             // Modified records are always overwritten with the current time and user, and any
             // values the caller set are ignored.
-            foreach (var entity in ChangeTracker.Entries().Where(e => e.State == System.Data.EntityState.Modified).ToList()) {
+            foreach (var entity in ChangeTracker.Entries().Where(e => e.State == System.Data.Entity.EntityState.Modified).ToList()) {
                 var lastUpdateTime = entity.Entity as ILastUpdateTime;
                 if (lastUpdateTime != null)
                     lastUpdateTime.LastUpdateTime = DateTime.Now;
@@ -72,11 +72,11 @@ namespace Dalvemex.Data.EntityFramework.Extensions {
         }
 
         private static bool IsAdded(DbEntityEntry e) {
-            return e.State == System.Data.EntityState.Added;
+            return e.State == System.Data.Entity.EntityState.Added;
         }
 
         private static bool IsModified(DbEntityEntry e) {
-            return e.State == System.Data.EntityState.Modified;
+            return e.State == System.Data.Entity.EntityState.Modified;
         }
     }
 }
