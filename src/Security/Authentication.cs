@@ -9,10 +9,8 @@ namespace Dalvemex.Security {
         public static readonly Authentication Default = new Authentication();
 
         /// <summary>
-        /// Returns the current user, or null when nobody is signed in and no user is required.
+        /// Returns the current user; with nobody signed in, throws if one is required, else returns null.
         /// </summary>
-        /// <param name="required">Whether a user must be signed in.</param>
-        /// <exception cref="InvalidOperationException">A user is required and nobody is signed in.</exception>
         public UserPrincipal GetCurrentUser(Boolean required) {
             var user = Thread.CurrentPrincipal as UserPrincipal;
             if (user == null && required)
