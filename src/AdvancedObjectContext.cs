@@ -42,6 +42,9 @@ namespace Dalvemex.Data.EntityFramework.Extensions {
         /// <param name="options">A combination of bit flags that determines the behavior of SaveChanges. The default value is None.</param>
         /// <returns>The number of state entries written to the underlying data source.</returns>
         public override int SaveChanges(SaveOptions options) {
+            // Changes are detected before stamping, so that a changed record is already Modified.
+            if (options.HasFlag(SaveOptions.DetectChangesBeforeSave))
+                DetectChanges();
             // Added entries are stamped first so that a new record is never also treated as
             // modified in the same save. The list is copied with ToList so that setting properties
             // while iterating does not change the sequence being enumerated.
