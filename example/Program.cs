@@ -11,9 +11,7 @@ using Npgsql;
 using Stubs.PostgreSql;
 
 namespace Dalvemex.Example {
-    /// <summary>
-    /// The example's own model: a note with all five audit fields.
-    /// </summary>
+    // The example's own model: a note with all five audit fields.
     public class Note : IGuidKey, ICreateTime, ILastUpdateTime, ICreateUser, ILastUpdateUser {
         public Guid Id { get; set; }
         public String Text { get; set; }
@@ -29,18 +27,14 @@ namespace Dalvemex.Example {
         public DbSet<Note> Notes { get; set; }
     }
 
-    /// <summary>
-    /// Saves notes through AdvancedDbContext, edits them through AdvancedObjectContext and prints their rows.
-    /// </summary>
+    // Saves notes through AdvancedDbContext, edits them through AdvancedObjectContext and prints their rows.
     public static class Program {
         static Program() {
             DbConfiguration.SetConfiguration(new PostgreSqlConfiguration());
             Database.SetInitializer<NotesContext>(null);
         }
 
-        /// <summary>
-        /// Opens the database named by PG_CONNECTION and creates the notes table if it is missing.
-        /// </summary>
+        // Opens the database named by PG_CONNECTION and creates the notes table if it is missing.
         public static NpgsqlConnection Connect() {
             var connection = new NpgsqlConnection(Environment.GetEnvironmentVariable("PG_CONNECTION")
                 ?? "Host=localhost;Username=postgres;Password=postgres;Database=postgres");
@@ -65,15 +59,14 @@ namespace Dalvemex.Example {
         }
 
         public static Note Read(NpgsqlConnection connection, Guid id) {
-            var command = new NpgsqlCommand("SELECT \"Text\", \"CreateTime\", \"LastUpdateTime\", \"CreateUserId\", \"LastUpdateUserId\""
-                + " FROM public.\"Notes\" WHERE \"Id\" = @id", connection);
+            var command = new NpgsqlCommand("SELECT * FROM public.\"Notes\" WHERE \"Id\" = @id", connection);
             command.Parameters.AddWithValue("id", id);
             using (var reader = command.ExecuteReader()) {
                 if (!reader.Read())
                     return null;
                 return new Note {
-                    Id = id, Text = reader.GetString(0), CreateTime = reader.GetDateTime(1), LastUpdateTime = reader.GetDateTime(2),
-                    CreateUserId = reader.GetGuid(3), LastUpdateUserId = reader.GetGuid(4)
+                    Id = reader.GetGuid(0), Text = reader.GetString(1), CreateTime = reader.GetDateTime(2), LastUpdateTime = reader.GetDateTime(3),
+                    CreateUserId = reader.GetGuid(4), LastUpdateUserId = reader.GetGuid(5)
                 };
             }
         }

@@ -1,6 +1,5 @@
-// Stand-in for an Entity Framework 6 provider for PostgreSQL, which is not served here. It hands on
-// to Npgsql and writes only what the contexts save: INSERT and UPDATE, every value a parameter. It
-// runs no queries and creates no databases or tables.
+// Stand-in for an EF6 provider for PostgreSQL, which is not served here. It hands on to Npgsql and
+// writes only INSERT and UPDATE, every value a parameter: no queries, no database or table creation.
 using System.Data.Common;
 using System.Data.Entity;
 using System.Data.Entity.Core.Common;
@@ -11,9 +10,7 @@ using System.Linq;
 using Npgsql;
 
 namespace Stubs.PostgreSql {
-    /// <summary>
-    /// Registers Npgsql and the stand-in provider services under one invariant name.
-    /// </summary>
+    // Registers Npgsql and the stand-in provider services under one invariant name.
     public class PostgreSqlConfiguration : DbConfiguration {
         public PostgreSqlConfiguration() {
             SetProviderFactory("Npgsql", NpgsqlFactory.Instance);
@@ -36,9 +33,9 @@ namespace Stubs.PostgreSql {
             var tree = (DbModificationCommandTree)commandTree;
             var set = (EntitySet)((DbScanExpression)tree.Target.Expression).Target;
             var table = Quote(set.Schema) + "." + Quote(set.Table ?? set.Name);
-            var clauses = (tree as DbInsertCommandTree)?.SetClauses ?? ((DbUpdateCommandTree)tree).SetClauses;
-            var columns = clauses.Cast<DbSetClause>().Select(c => Sql(c.Property, command)).ToList();
-            var values = clauses.Cast<DbSetClause>().Select(c => Sql(c.Value, command)).ToList();
+            var clauses = ((tree as DbInsertCommandTree)?.SetClauses ?? ((DbUpdateCommandTree)tree).SetClauses).Cast<DbSetClause>();
+            var columns = clauses.Select(c => Sql(c.Property, command)).ToList();
+            var values = clauses.Select(c => Sql(c.Value, command)).ToList();
             if (tree is DbUpdateCommandTree update)
                 command.CommandText = "UPDATE " + table + " SET " + string.Join(", ", columns.Select((c, i) => c + " = " + values[i]))
                     + " WHERE " + Sql(update.Predicate, command);
