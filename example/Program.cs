@@ -45,10 +45,10 @@ namespace Dalvemex.Example {
             return connection;
         }
 
-        public static DbCompiledModel Model(DbConnection connection) {
+        public static DbCompiledModel Model<T>(DbConnection connection) where T : class {
             var builder = new DbModelBuilder();
             builder.HasDefaultSchema("public");
-            builder.Entity<Note>();
+            builder.Entity<T>();
             return builder.Build(connection).Compile();
         }
 
@@ -77,7 +77,7 @@ namespace Dalvemex.Example {
                 return 2;
             }
             using (var connection = Connect()) {
-                var model = Model(connection);
+                var model = Model<Note>(connection);
                 var creator = SignIn(args[0]);
                 var notes = args.Skip(2).Select(text => new Note { Text = text }).ToList();
                 using (var context = new NotesContext(connection, model)) {

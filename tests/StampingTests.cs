@@ -1,5 +1,4 @@
 using System;
-using System.Data.Entity;
 using System.Data.Entity.Infrastructure;
 using System.Threading;
 using Dalvemex.Data.EntityFramework.Extensions;
@@ -58,7 +57,7 @@ namespace Dalvemex.Tests {
             var preset = new Note { Text = "c", Id = Guid.NewGuid(), CreateTime = new DateTime(2000, 1, 1), CreateUserId = Guid.NewGuid() };
             var notes = new[] { new Note { Text = "a" }, new Note { Text = "b" }, preset };
             var kept = new { preset.Id, preset.CreateTime, preset.CreateUserId };
-            Save(objectContext, Program.Model(connection), null, notes);
+            Save(objectContext, Program.Model<Note>(connection), null, notes);
             Assert.NotEqual(notes[0].Id, notes[1].Id);
             foreach (var note in new[] { notes[0], notes[1] }) {
                 Assert.Equal(note.CreateTime, note.LastUpdateTime);
@@ -70,7 +69,7 @@ namespace Dalvemex.Tests {
         [Theory, InlineData(false), InlineData(true)]
         public void ChangedNoteGetsCurrentTimeAndUser(Boolean objectContext) {
             var creator = Program.SignIn("creator").Identity.Id;
-            var model = Program.Model(connection);
+            var model = Program.Model<Note>(connection);
             var note = new Note { Text = "a", CreateTime = start.AddDays(-1) };
             Save(false, model, null, note);
             var editor = Program.SignIn("editor").Identity.Id;
@@ -84,11 +83,8 @@ namespace Dalvemex.Tests {
             var user = Program.SignIn("creator").Identity.Id;
             new NpgsqlCommand("CREATE TABLE IF NOT EXISTS \"Stamps\" (\"Id\" uuid, \"LastUpdateTime\" timestamp, \"LastUpdateUserId\" uuid)",
                 connection).ExecuteNonQuery();
-            var builder = new DbModelBuilder();
-            builder.HasDefaultSchema("public");
-            builder.Entity<Stamp>();
             var stamp = new Stamp();
-            Save(objectContext, builder.Build(connection).Compile(), null, stamp);
+            Save(objectContext, Program.Model<Stamp>(connection), null, stamp);
             Assert.InRange(stamp.LastUpdateTime, start, DateTime.Now);
             Assert.Equal(user, stamp.LastUpdateUserId);
         }
@@ -97,7 +93,7 @@ namespace Dalvemex.Tests {
         public void NobodySignedInThrowsAndWritesNothing(Boolean objectContext) {
             Thread.CurrentPrincipal = null;
             var note = new Note { Text = "a" };
-            Assert.Throws<InvalidOperationException>(() => Save(objectContext, Program.Model(connection), null, note));
+            Assert.Throws<InvalidOperationException>(() => Save(objectContext, Program.Model<Note>(connection), null, note));
             Assert.Null(Program.Read(connection, note.Id));
         }
     }
