@@ -67,8 +67,7 @@ namespace Dalvemex.Data.EntityFramework.Extensions {
             }
             // Only the parameterless SaveChanges is overridden, so the stamping runs only through
             // this call.
-            var result = base.SaveChanges();
-            return result;
+            return base.SaveChanges();
         }
 
         private static bool IsAdded(DbEntityEntry e) {
