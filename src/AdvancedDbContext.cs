@@ -31,7 +31,7 @@ namespace Dalvemex.Data.EntityFramework.Extensions {
             // Filtering for Added entries and copying the result keeps the loop stable while the
             // audit properties are set. Added entries are handled before Modified ones, so each
             // record is stamped once.
-            foreach (var entity in ChangeTracker.Entries().Where(e => e.State == System.Data.Entity.EntityState.Added).ToList()) {
+            foreach (var entity in ChangeTracker.Entries().Where(IsAdded).ToList()) {
                 var guidKey = entity.Entity as IGuidKey;
                 if (guidKey != null)
                     if (guidKey.Id == Guid.Empty)
@@ -57,7 +57,7 @@ namespace Dalvemex.Data.EntityFramework.Extensions {
             }
             // Modified records are always overwritten with the current time and user, and any
             // values the caller set are ignored.
-            foreach (var entity in ChangeTracker.Entries().Where(e => e.State == System.Data.Entity.EntityState.Modified).ToList()) {
+            foreach (var entity in ChangeTracker.Entries().Where(IsModified).ToList()) {
                 var lastUpdateTime = entity.Entity as ILastUpdateTime;
                 if (lastUpdateTime != null)
                     lastUpdateTime.LastUpdateTime = DateTime.Now;
@@ -71,11 +71,11 @@ namespace Dalvemex.Data.EntityFramework.Extensions {
         }
 
         private static bool IsAdded(DbEntityEntry e) {
-            return e.State == System.Data.Entity.EntityState.Added;
+            return e.State == EntityState.Added;
         }
 
         private static bool IsModified(DbEntityEntry e) {
-            return e.State == System.Data.Entity.EntityState.Modified;
+            return e.State == EntityState.Modified;
         }
     }
 }

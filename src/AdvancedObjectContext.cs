@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Data.Entity;
 using System.Data.Entity.Core.EntityClient;
 using System.Data.Entity.Core.Objects;
 using Dalvemex.Data.Models;
@@ -48,7 +49,7 @@ namespace Dalvemex.Data.EntityFramework.Extensions {
             // Added entries are stamped first so that a new record is never also treated as
             // modified in the same save. The list is copied with ToList so that setting properties
             // while iterating does not change the sequence being enumerated.
-            foreach (var entity in ObjectStateManager.GetObjectStateEntries(System.Data.Entity.EntityState.Added).ToList()) {
+            foreach (var entity in ObjectStateManager.GetObjectStateEntries(EntityState.Added).ToList()) {
                 // Values that are already set are kept, so a caller can supply its own identifier,
                 // times or users. Only Guid.Empty and DateTime.MinValue count as unset.
                 var guidKey = entity.Entity as IGuidKey;
@@ -74,7 +75,7 @@ namespace Dalvemex.Data.EntityFramework.Extensions {
             }
             // Modified records always get the current time and user, even if these fields were set
             // explicitly. Unchanged and deleted records are not touched.
-            foreach (var entity in ObjectStateManager.GetObjectStateEntries(System.Data.Entity.EntityState.Modified).ToList()) {
+            foreach (var entity in ObjectStateManager.GetObjectStateEntries(EntityState.Modified).ToList()) {
                 var lastUpdateTime = entity.Entity as ILastUpdateTime;
                 if (lastUpdateTime != null)
                     lastUpdateTime.LastUpdateTime = DateTime.Now;
